@@ -1,0 +1,129 @@
+using System;
+using Gibbed.Volition.Pack.VPP;
+using Gibbed.Volition.Pack.STR2;
+using Gibbed.Volition.FileFormats;
+using System.IO;
+
+namespace Telsavio.RecursiveUnpacker
+{
+    public enum GameId: int
+    {
+        SaintsRow3 = 55230,
+        SaintsRow3InitiationStation = 55370
+    }
+
+    class Program
+    {
+        public static string GetRegistryEntry(string key, string value)
+        {
+            return ((string)Microsoft.Win32.Registry.GetValue(key, value, null));
+        }
+
+        public static string GetGamePath(GameId gameId)
+        {
+            int id = (int)gameId;
+
+            // The uninstall entry is checked in both the native and the 32-bit registry views,
+            // keyed by the Steam app id, before guessing the default Steam library folder.
+            foreach (string key in new string[] {
+                    @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Steam App {0}",
+                    @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\Steam App {0}"
+                })
+            {
+                string installLocation = GetRegistryEntry(string.Format(key, id), "InstallLocation");
+
+                if (installLocation != null)
+                {
+                    return installLocation;
+                }
+            }
+
+            string steamInstallPath = GetRegistryEntry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Valve\Steam", "InstallPath");
+
+            if (steamInstallPath == null)
+            {
+                steamInstallPath = GetRegistryEntry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Valve\Steam", "InstallPath");
+            }
+
+            if (steamInstallPath != null)
+            {
+                string steamPath = Path.Combine(
+                    steamInstallPath, "steamapps", "common", gameId == GameId.SaintsRow3 ?
+                    @"saints row the third" :
+                    @"saints row the third - initiation station");
+
+                if (Directory.Exists(steamPath))
+                {
+                    return steamPath;
+                }
+            }
+
+            return null;
+        }
+
+        static void Main(string[] args)
+        {
+            GameId gameId = GameId.SaintsRow3;
+            if (args.Length == 1)
+            {
+                // TryParse accepts a member name or a numeric value, such as "55370"; any other
+                // text falls back to the base game without a message.
+                if (Enum.TryParse<GameId>(args[0], out gameId) == false)
+                {
+                    gameId = GameId.SaintsRow3;
+                }
+                else
+                {
+                    Console.WriteLine("Selected game: {0}", gameId);
+                }
+            }
+            // GetGamePath returns null when no install is found, and Path.Combine then throws
+            // ArgumentNullException, so the tool stops here rather than reporting a missing game.
+            string clientDataPath = Path.Combine(GetGamePath(gameId), @"packfiles", @"pc", @"cache");
+
+            string[] vppFiles = Directory.GetFiles(clientDataPath);
+            foreach (string filePath in vppFiles)
+            {
+                string fileName = Path.GetFileName(filePath);
+                string fileExt = Path.GetExtension(fileName);
+                // The extension comparison is case-sensitive, so ".VPP_PC" files are skipped.
+                if (fileExt != ".vpp_pc")
+                {
+                    continue;
+                }
+                Console.WriteLine("Extracting {0}...", fileName);
+                Directory.CreateDirectory(Path.Combine("output", fileName));
+                var int_unpacker = new Gibbed.Volition.Pack.VPP.Unpacker<Gibbed.Volition.FileFormats.PackageFileV6>();
+                int_unpacker.Main(new string[] {"-o", filePath, Path.Combine("output", fileName)});
+
+                // This lists only files, so folders created by earlier passes are never
+                // reprocessed as archives.
+                string[] int_corpFiles = Directory.GetFiles(Path.Combine("output", fileName));
+                foreach (string int_filePath in int_corpFiles)
+                {
+                    string int_fileName = Path.GetFileName(int_filePath);
+                    string int_fileExt = Path.GetExtension(int_fileName);
+                    if (int_fileExt != ".str2_pc")
+                    {
+                        continue;
+                    }
+                    Console.WriteLine("Extracting {0}\\{1}...", fileName, int_fileName);
+                    // The archive is renamed aside so a folder can take its exact name; a file and
+                    // a directory cannot share one path. For example, "x.str2_pc" becomes
+                    // "x.str2_pc.tmp" and "x.str2_pc\" holds its contents.
+                    string temp_filePath = Path.ChangeExtension(int_filePath, ".str2_pc.tmp");
+                    File.Move(int_filePath, temp_filePath);
+                    Directory.CreateDirectory(int_filePath);
+                    var str2_unpacker = new Gibbed.Volition.Pack.STR2.Unpacker<Gibbed.Volition.FileFormats.PackageFileV6>();
+                    str2_unpacker.Main(new string[] { "-o", temp_filePath, int_filePath });
+                    // The renamed archive is removed once unpacked, so each stream archive leaves
+                    // only its folder behind.
+                    File.Delete(temp_filePath);
+                }
+            }
+            Console.WriteLine("done.");
+            // This waits for Enter so the console window stays open after the run.
+            Console.ReadLine();
+        }
+    }
+}
