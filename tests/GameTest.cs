@@ -34,7 +34,7 @@ namespace Telsavio.Tests
 
 		protected static string GamePath(GameId game, params string[] parts)
 		{
-			return Path.Combine(new[] { Utility.GetGamePath(game) }.Concat(parts).ToArray());
+			return Path.Combine(Utility.GetGamePath(game), Path.Combine(parts));
 		}
 
 		protected static string CachePath(GameId game, string package)
