@@ -104,6 +104,39 @@ namespace Telsavio.Tests
 			Assert.Equal("ABC012", hashes["misc.VPP_PC"]);
 		}
 
+		/// <summary>
+		/// The first read of the second 4096-byte block fails once, as a disk read error would.
+		/// </summary>
+		[Fact]
+		public void HashIsRetriedOnceFromTheStartOfTheStream()
+		{
+			var bytes = new byte[10000];
+			var expected = Utility.GenerateSHA1Hash(bytes);
+
+			Assert.Equal(expected, Utility.GenerateSHA1Hash(new FailingStream(bytes, 1)));
+			Assert.Throws<IOException>(() => Utility.GenerateSHA1Hash(new FailingStream(bytes, int.MaxValue)));
+			Assert.Equal(expected, Utility.GenerateSHA1Hash(new MemoryStream(bytes)));
+		}
+
+		private class FailingStream : MemoryStream
+		{
+			private int failures;
+
+			public FailingStream(byte[] bytes, int failures) : base(bytes)
+			{
+				this.failures = failures;
+			}
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				if (this.Position > 0 && this.failures-- > 0)
+				{
+					throw new IOException("read error");
+				}
+				return base.Read(buffer, offset, count);
+			}
+		}
+
 		[Fact]
 		public void GameIsFoundInTheSteamFolderAndFilesInTheGameRootFirst()
 		{

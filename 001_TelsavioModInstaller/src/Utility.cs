@@ -32,7 +32,7 @@ namespace Telsavio.ModInstaller
 		/// Closes the input stream on success. The result is uppercase hex without dashes, e.g.
 		/// bytes AB 01 give "AB01" and a SHA-1 gives 40 characters.
 		/// </summary>
-		public static string GenerateSHA1Hash(Stream input)
+		public static string GenerateSHA1Hash(Stream input, bool retry = true)
 		{
 			try
 			{
@@ -43,9 +43,14 @@ namespace Telsavio.ModInstaller
 			catch
 			{
 				// The provider is shared across calls, so after any failure it is replaced before
-				// the retry.
+				// the one retry, which hashes the stream again from its start.
 				SHA1Provider = new SHA1CryptoServiceProvider();
-				return GenerateSHA1Hash(input);
+				if (retry == false)
+				{
+					throw;
+				}
+				input.Position = 0;
+				return GenerateSHA1Hash(input, false);
 			}
 		}
 
