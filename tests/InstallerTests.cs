@@ -72,6 +72,7 @@ namespace Telsavio.Tests
 			var original = File.ReadAllBytes(CachePath(GameId.SaintsRow3InitiationStation, "streams.vpp_pc"));
 			Program.OutputPath = Path.Combine(this.TempPath, "output");
 			Directory.CreateDirectory(Program.OutputPath);
+			Installer.InstallFromFolder(CreateFolder("readme.txt", "no package folders"), GameId.SaintsRow3InitiationStation);
 
 			Installer.InstallFromFolder(CreateFolder("streams.vpp_pc/streams.txt", "modded streams"), GameId.SaintsRow3InitiationStation);
 

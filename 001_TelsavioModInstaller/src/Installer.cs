@@ -73,7 +73,11 @@ namespace Telsavio.ModInstaller
 				}
 				dialog.Step();
 			}
-			Directory.Delete(outputDir, true);
+			// A mod without package folders builds nothing, so mods\output may not exist.
+			if (Directory.Exists(outputDir) == true)
+			{
+				Directory.Delete(outputDir, true);
+			}
 			dialog.SetText("Done!");
 			if (closeWindow == true)
 			{
