@@ -8,12 +8,13 @@ namespace Telsavio.Tests
 	public class UnpackerTests : GameTest
 	{
 		/// <summary>
-		/// The stand-in Steam runs again as its own process, which writes the registry to disk for
-		/// the unpacker's process.
+		/// The stand-in Steam runs again as its own process, which writes the test's own registry
+		/// to disk for the unpacker's process; before that, no game is found.
 		/// </summary>
 		[Fact]
 		public void UnpacksEveryPackageOfTheChosenGame()
 		{
+			Assert.False(Directory.Exists(RunUnpacker("")));
 			Run("Steam.exe", "\"" + Path.Combine(this.TempPath, "steam") + "\"", this.TempPath);
 			var output = RunUnpacker("");
 			Assert.Equal("SaintsRow3 stand-in game\n", File.ReadAllText(Path.Combine(output, "misc.vpp_pc", "readme.txt")));
@@ -35,7 +36,7 @@ namespace Telsavio.Tests
 			return Path.Combine(workPath, "output");
 		}
 
-		private static void Run(string exe, string arguments, string workPath)
+		private void Run(string exe, string arguments, string workPath)
 		{
 			exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
 			var startInfo = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
@@ -44,6 +45,7 @@ namespace Telsavio.Tests
 				UseShellExecute = false,
 				RedirectStandardInput = true,
 			};
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(this.TempPath, "registry");
 			using (var process = Process.Start(startInfo))
 			{
 				process.StandardInput.Close();

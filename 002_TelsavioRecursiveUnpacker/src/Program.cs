@@ -77,9 +77,16 @@ namespace Telsavio.RecursiveUnpacker
                     Console.WriteLine("Selected game: {0}", gameId);
                 }
             }
-            // GetGamePath returns null when no install is found, and Path.Combine then throws
-            // ArgumentNullException, so the tool stops here rather than reporting a missing game.
-            string clientDataPath = Path.Combine(GetGamePath(gameId), @"packfiles", @"pc", @"cache");
+            // GetGamePath returns null when no install is found, and the tool then stops with a
+            // message.
+            string gamePath = GetGamePath(gameId);
+            if (gamePath == null)
+            {
+                Console.WriteLine("Could not find {0} install.", gameId);
+                Console.ReadLine();
+                return;
+            }
+            string clientDataPath = Path.Combine(gamePath, @"packfiles", @"pc", @"cache");
 
             string[] vppFiles = Directory.GetFiles(clientDataPath);
             foreach (string filePath in vppFiles)
