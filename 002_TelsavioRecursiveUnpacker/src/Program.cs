@@ -67,8 +67,8 @@ namespace Telsavio.RecursiveUnpacker
             if (args.Length == 1)
             {
                 // TryParse accepts a member name or a numeric value, such as "55370"; any other
-                // text falls back to the base game without a message.
-                if (Enum.TryParse<GameId>(args[0], out gameId) == false)
+                // text or number falls back to the base game without a message.
+                if (Enum.TryParse<GameId>(args[0], out gameId) == false || Enum.IsDefined(typeof(GameId), gameId) == false)
                 {
                     gameId = GameId.SaintsRow3;
                 }
