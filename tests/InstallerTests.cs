@@ -106,7 +106,7 @@ namespace Telsavio.Tests
 		}
 
 		/// <summary>
-		/// The first read of the second 4096-byte block fails once, as a disk read error would.
+		/// Every read after the first fails, as a disk read error would, for as many reads as given.
 		/// </summary>
 		[Fact]
 		public void HashIsRetriedOnceFromTheStartOfTheStream()
