@@ -100,29 +100,29 @@ namespace Telsavio.RecursiveUnpacker
                 }
                 Console.WriteLine("Extracting {0}...", fileName);
                 Directory.CreateDirectory(Path.Combine("output", fileName));
-                var int_unpacker = new Gibbed.Volition.Pack.VPP.Unpacker<Gibbed.Volition.FileFormats.PackageFileV6>();
-                int_unpacker.Main(new string[] {"-o", filePath, Path.Combine("output", fileName)});
+                var vpp_unpacker = new Gibbed.Volition.Pack.VPP.Unpacker<Gibbed.Volition.FileFormats.PackageFileV6>();
+                vpp_unpacker.Main(new string[] {"-o", filePath, Path.Combine("output", fileName)});
 
                 // This lists only files, so folders created by earlier passes are never
                 // reprocessed as archives.
-                string[] int_corpFiles = Directory.GetFiles(Path.Combine("output", fileName));
-                foreach (string int_filePath in int_corpFiles)
+                string[] unpackedFiles = Directory.GetFiles(Path.Combine("output", fileName));
+                foreach (string unpackedFilePath in unpackedFiles)
                 {
-                    string int_fileName = Path.GetFileName(int_filePath);
-                    string int_fileExt = Path.GetExtension(int_fileName);
-                    if (int_fileExt != ".str2_pc")
+                    string unpackedFileName = Path.GetFileName(unpackedFilePath);
+                    string unpackedFileExt = Path.GetExtension(unpackedFileName);
+                    if (unpackedFileExt != ".str2_pc")
                     {
                         continue;
                     }
-                    Console.WriteLine("Extracting {0}\\{1}...", fileName, int_fileName);
+                    Console.WriteLine("Extracting {0}\\{1}...", fileName, unpackedFileName);
                     // The archive is renamed aside so a folder can take its exact name; a file and
                     // a directory cannot share one path. For example, "x.str2_pc" becomes
                     // "x.str2_pc.tmp" and "x.str2_pc\" holds its contents.
-                    string temp_filePath = Path.ChangeExtension(int_filePath, ".str2_pc.tmp");
-                    File.Move(int_filePath, temp_filePath);
-                    Directory.CreateDirectory(int_filePath);
+                    string temp_filePath = Path.ChangeExtension(unpackedFilePath, ".str2_pc.tmp");
+                    File.Move(unpackedFilePath, temp_filePath);
+                    Directory.CreateDirectory(unpackedFilePath);
                     var str2_unpacker = new Gibbed.Volition.Pack.STR2.Unpacker<Gibbed.Volition.FileFormats.PackageFileV6>();
-                    str2_unpacker.Main(new string[] { "-o", temp_filePath, int_filePath });
+                    str2_unpacker.Main(new string[] { "-o", temp_filePath, unpackedFilePath });
                     // The renamed archive is removed once unpacked, so each stream archive leaves
                     // only its folder behind.
                     File.Delete(temp_filePath);
