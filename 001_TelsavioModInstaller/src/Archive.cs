@@ -174,7 +174,7 @@ namespace Telsavio.ModInstaller
 			var corruptArchives = BackgroundCheck(dialog, o);
 			if (corruptArchives == null)
 			{
-				MessageBox.Show(string.Format("Failed to find {0} directory.", (GameId)o), MessageTitle);
+				MessageBox.Show(string.Format("Failed to find {0} directory.", o), MessageTitle);
 				Application.Exit();
 				return;
 			}
