@@ -4,7 +4,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
-using Path = System.IO.Path;
 
 namespace Telsavio.ModInstaller
 {
